@@ -1,0 +1,10 @@
+namespace WebForums
+{
+	public class DataProvider
+	{
+		public static IWebForumsDataProviderBase Instance()
+		{
+			return new PostgreSqlDataProvider();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace WebForums.WebForumsObjects
+{
+	public class ModeratedForum
+	{
+		public int ForumID;
+		public string ForumName;
+		public string Username;
+	}
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace WebForums.WebForumsObjects
+{
+	public class ModeratedForumCollection : List<ModeratedForum> {}
+}

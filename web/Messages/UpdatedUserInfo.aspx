@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+Your user information has been updated.

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+The user you asked for does not exist.
