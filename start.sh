@@ -11,7 +11,7 @@ pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
 sql() { runuser -u postgres -- psql -qtAc "$1"; }
 [ "$(sql "SELECT 1 FROM pg_roles WHERE rolname = 'webforums'")" = 1 ] || sql "CREATE ROLE webforums LOGIN PASSWORD 'webforums'"
 [ "$(sql "SELECT 1 FROM pg_database WHERE datname = 'webforums'")" = 1 ] || sql "CREATE DATABASE webforums OWNER webforums"
-PGPASSWORD=webforums psql -q -h localhost -U webforums -f src/WebForums.sql webforums
+PGPASSWORD=webforums PGOPTIONS='-c client_min_messages=warning' psql -q -h localhost -U webforums -f src/WebForums.sql webforums
 
 pgrep -f stubs/smtp_server.py >/dev/null || setsid python3 stubs/smtp_server.py 2525 /tmp/webforums-mail >/tmp/webforums-smtp.log 2>&1 &
 
