@@ -19,12 +19,12 @@ namespace WebForums.Tests
 		}
 
 		// Each test starts on empty tables, so that the accounts stay within the edition's limit of five
-		public static void ClearTables()
+		internal static void ClearTables()
 		{
 			Sql("DELETE FROM moderators; DELETE FROM forums; DELETE FROM users");
 		}
 
-		public static void Sql(string sql)
+		internal static void Sql(string sql)
 		{
 			using (NpgsqlConnection connection = new NpgsqlConnection(ConfigurationManager.AppSettings["connectionString"]))
 			{
@@ -34,7 +34,7 @@ namespace WebForums.Tests
 		}
 
 		// Creates the account as the forum does and answers it as stored, with its temporary password
-		public static User NewUser(string Username)
+		internal static User NewUser(string Username)
 		{
 			User user = new User();
 			user.Username = Username;
@@ -43,7 +43,7 @@ namespace WebForums.Tests
 			return Users.GetUserInfo(Username);
 		}
 
-		public static string MailTo(User user)
+		internal static string MailTo(User user)
 		{
 			string[] files = Directory.GetFiles("/tmp/webforums-mail", "*.eml");
 			Array.Sort(files);
@@ -169,13 +169,11 @@ namespace WebForums.Tests
 			forum.ForumID = 2;
 			Users.AddModeratedForumForUser(forum);
 
-			ModeratedForumCollection moderated = Users.GetForumsModeratedByUser("alice");
-			Assert.Equal(1, moderated.Count);
-			Assert.Equal("News", moderated[0].ForumName);
+			Assert.Equal("News", Assert.Single(Users.GetForumsModeratedByUser("alice")).ForumName);
 			Assert.Equal("General", Users.GetForumsNotModeratedByUser("alice")[0].ForumName);
 
 			Users.RemoveModeratedForumForUser(forum);
-			Assert.Equal(0, Users.GetForumsModeratedByUser("alice").Count);
+			Assert.Empty(Users.GetForumsModeratedByUser("alice"));
 			Assert.Equal(2, Users.GetForumsNotModeratedByUser("alice").Count);
 		}
 
