@@ -47,7 +47,8 @@ namespace WebForums
 			if (user.Password != NewPassword)
 			{
 				bool retVal = data.UpdateUserInfo(user, NewPassword);
-				Emails.SendEmail(user.Username, EmailTypeEnum.ChangedPassword);
+				if (retVal)
+					Emails.SendEmail(user.Username, EmailTypeEnum.ChangedPassword);
 				return retVal;
 			}
 			else

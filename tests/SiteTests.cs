@@ -51,7 +51,7 @@ namespace WebForums.Tests
 			string html = new WebClient().DownloadString(Page);
 			Assert.Contains("href=\"mailto:alice@fake.example\"", html);
 			Assert.Contains("href=\"http://alice.example/\"", html);
-			Assert.Contains("Alice's <b>signature</b>", html);
+			Assert.Contains("Alice&#39;s &lt;b&gt;signature&lt;/b&gt;", html);
 			Assert.Contains("User Since:", html);
 			Assert.Contains("does not exist", new WebClient().DownloadString(Page + "bob"));
 		}

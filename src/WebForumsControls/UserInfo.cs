@@ -362,7 +362,7 @@ namespace WebForums.WebForumsControls
 
 			l = new Label();
 			l.CssClass = "userInfoText";
-			l.Text = user.Signature;
+			l.Text = HttpUtility.HtmlEncode(user.Signature);
 			this.Controls.Add(l);
 
 			AddHtmlLiteral("\n\t</td></tr><tr><td align=\"right\" class=\"userInfoLabels\">User Since:</td><td align=\"left\">\n\t\t");
